@@ -5,6 +5,70 @@ namespace AmbientiConfinati.Droid {
     
     public partial class Resource {
         
+        public partial class Drawable {
+            
+            // aapt resource value: 0x7f070000
+            public const int loginWall = 2131165184;
+            
+            // aapt resource value: 0x7f070001
+            public const int Tb_AddIco = 2131165185;
+            
+            // aapt resource value: 0x7f070002
+            public const int Tb_CameraIco = 2131165186;
+            
+            // aapt resource value: 0x7f070003
+            public const int Tb_DeleteIco = 2131165187;
+            
+            // aapt resource value: 0x7f070004
+            public const int Tb_dwn = 2131165188;
+            
+            // aapt resource value: 0x7f070005
+            public const int Tb_EndSearchIco = 2131165189;
+            
+            // aapt resource value: 0x7f070006
+            public const int Tb_GalleryIco = 2131165190;
+            
+            // aapt resource value: 0x7f070007
+            public const int Tb_InfoIco = 2131165191;
+            
+            // aapt resource value: 0x7f070008
+            public const int Tb_NotSyncedIco = 2131165192;
+            
+            // aapt resource value: 0x7f070009
+            public const int Tb_QrCode = 2131165193;
+            
+            // aapt resource value: 0x7f07000a
+            public const int Tb_SaveIco = 2131165194;
+            
+            // aapt resource value: 0x7f07000b
+            public const int Tb_SearchIco = 2131165195;
+            
+            // aapt resource value: 0x7f07000c
+            public const int Tb_SettingsIco = 2131165196;
+            
+            // aapt resource value: 0x7f07000d
+            public const int Tb_StudyCase = 2131165197;
+            
+            // aapt resource value: 0x7f07000e
+            public const int Tb_SyncedIco = 2131165198;
+            
+            // aapt resource value: 0x7f07000f
+            public const int Tb_toggle_left = 2131165199;
+            
+            // aapt resource value: 0x7f070010
+            public const int Tb_toggle_right = 2131165200;
+            
+            // aapt resource value: 0x7f070011
+            public const int text_clear_button_bg = 2131165201;
+            
+            static Drawable() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Drawable() {
+            }
+        }
+        
         public partial class Styleable {
             
             static Styleable() {

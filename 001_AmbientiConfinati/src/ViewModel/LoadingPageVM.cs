@@ -24,6 +24,7 @@ using Rg.Plugins.Popup.Services;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Interfaces;
 using AmbientiConfinati.Resources;
+using Dizionario = AmbientiConfinati.Resources.Dizionario;
 
 namespace AmbientiConfinati.ViewModel
 {

@@ -35,10 +35,23 @@ namespace AmbientiConfinati.ViewModel {
         public string NoText { get; set; }
 
         public ICommand SelNo { get; set; }
+        /// <summary>
+        /// Opens the gallery on the photos of this evaluation's current category.
+        /// </summary>
+        public ICommand Tb_OpenGalleryCmd { get; set; }
 
         public bool YesEn { get; set; }
         public bool NoEn { get; set; }
         public ImageSource QuestionImage { get; set; }
+
+        /// <summary>
+        /// Border (BC) and background (BG) colours of the Yes and No buttons, set by CommonUpdate
+        /// from the stored answer.
+        /// </summary>
+        public Color BCbY { get; set; }
+        public Color BCbN { get; set; }
+        public Color BGbY { get; set; }
+        public Color BGbN { get; set; }
 
         public IList<ToolbarItem> ToolbarItems { get; set; }
         public ToolbarItem GalleryIco { get; set; }
@@ -80,6 +93,7 @@ namespace AmbientiConfinati.ViewModel {
             Title = Dictionary.ResourceManager.GetString(AppConstants.CatQuestionsTitle[currentCat], Dictionary.Culture);
 
             SelNo = new Command(SelNoFunc);
+            Tb_OpenGalleryCmd = new Command(async () => await Navigation.PushAsync(new Views.Gallery(currentGuid, currentCat)));
 
             
 

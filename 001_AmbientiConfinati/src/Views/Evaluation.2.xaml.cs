@@ -5,6 +5,22 @@ namespace AmbientiConfinati.Views {
     public partial class Evaluation : CoolContentPage {
 
         /// <summary>
+        /// The named elements, private fields as XAML generates them for x:Name; InitializeComponent
+        /// assigns them and Evaluation.xaml.cs reads them.
+        /// </summary>
+        private ToolbarItem LegendIco;
+        private ToolbarItem GalleryIco;
+        private ToolbarItem EditDetailsIco;
+        private ScrollView ScrollView;
+        private StackLayout EsitoStackTitle;
+        private Image EsitoArrow;
+        private StackLayout EsitoStack;
+        private Image EsitoLegend;
+        private StackLayout CatStackTitle;
+        private Image CatArrow;
+        private StackLayout CatStack;
+
+        /// <summary>
         /// The page is built in code, and the named members are assigned only after the whole tree
         /// exists.
         /// </summary>

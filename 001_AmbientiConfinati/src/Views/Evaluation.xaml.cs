@@ -1,7 +1,5 @@
 using AmbientiConfinati.Funcs;
-using AmbientiConfinati.Models;
 using AmbientiConfinati.ViewModel;
-using AmbientiConfinati.ViewModel.Commands;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -117,18 +115,18 @@ namespace AmbientiConfinati.Views
                                 case -1:
                                     #region Error
                                     await DisplayAlert(
-                                        Resources.Dizionario.Dictionary.ResourceManager.GetString("LocNotFoundTitle", Resources.Dizionario.Dictionary.Culture),
-                                        Resources.Dizionario.Dictionary.ResourceManager.GetString("LocNotFound", Resources.Dizionario.Dictionary.Culture),
-                                        Resources.Dizionario.Dictionary.ResourceManager.GetString("Ok", Resources.Dizionario.Dictionary.Culture));
+                                        AmbientiConfinati.Resources.Dizionario.Dictionary.ResourceManager.GetString("LocNotFoundTitle", AmbientiConfinati.Resources.Dizionario.Dictionary.Culture),
+                                        AmbientiConfinati.Resources.Dizionario.Dictionary.ResourceManager.GetString("LocNotFound", AmbientiConfinati.Resources.Dizionario.Dictionary.Culture),
+                                        AmbientiConfinati.Resources.Dizionario.Dictionary.ResourceManager.GetString("Ok", AmbientiConfinati.Resources.Dizionario.Dictionary.Culture));
                                     #endregion
                                     break;
                                 case -2:
                                     #region Error
                                     if (await DisplayAlert(
-                                        Resources.Dizionario.Dictionary.ResourceManager.GetString("Warning", Resources.Dizionario.Dictionary.Culture),
-                                        Resources.Dizionario.Dictionary.ResourceManager.GetString("ActivateLoc", Resources.Dizionario.Dictionary.Culture),
-                                        Resources.Dizionario.Dictionary.ResourceManager.GetString("GoSett", Resources.Dizionario.Dictionary.Culture),
-                                        Resources.Dizionario.Dictionary.ResourceManager.GetString("No", Resources.Dizionario.Dictionary.Culture)))
+                                        AmbientiConfinati.Resources.Dizionario.Dictionary.ResourceManager.GetString("Warning", AmbientiConfinati.Resources.Dizionario.Dictionary.Culture),
+                                        AmbientiConfinati.Resources.Dizionario.Dictionary.ResourceManager.GetString("ActivateLoc", AmbientiConfinati.Resources.Dizionario.Dictionary.Culture),
+                                        AmbientiConfinati.Resources.Dizionario.Dictionary.ResourceManager.GetString("GoSett", AmbientiConfinati.Resources.Dizionario.Dictionary.Culture),
+                                        AmbientiConfinati.Resources.Dizionario.Dictionary.ResourceManager.GetString("No", AmbientiConfinati.Resources.Dizionario.Dictionary.Culture)))
                                     {
                                         Plugin.Permissions.CrossPermissions.Current.OpenAppSettings();
                                     }
@@ -168,10 +166,10 @@ namespace AmbientiConfinati.Views
             {
                 // The strings are resolved here so the alert text follows the dictionary's current
                 // Culture.
-                string title = Resources.Dizionario.Dictionary.ResourceManager.GetString("Warning", Resources.Dizionario.Dictionary.Culture);
-                string content = Resources.Dizionario.Dictionary.ResourceManager.GetString("GoBackWarn", Resources.Dizionario.Dictionary.Culture);
-                string accept = Resources.Dizionario.Dictionary.ResourceManager.GetString("Yes", Resources.Dizionario.Dictionary.Culture);
-                string cancel = Resources.Dizionario.Dictionary.ResourceManager.GetString("No", Resources.Dizionario.Dictionary.Culture);
+                string title = AmbientiConfinati.Resources.Dizionario.Dictionary.ResourceManager.GetString("Warning", AmbientiConfinati.Resources.Dizionario.Dictionary.Culture);
+                string content = AmbientiConfinati.Resources.Dizionario.Dictionary.ResourceManager.GetString("GoBackWarn", AmbientiConfinati.Resources.Dizionario.Dictionary.Culture);
+                string accept = AmbientiConfinati.Resources.Dizionario.Dictionary.ResourceManager.GetString("Yes", AmbientiConfinati.Resources.Dizionario.Dictionary.Culture);
+                string cancel = AmbientiConfinati.Resources.Dizionario.Dictionary.ResourceManager.GetString("No", AmbientiConfinati.Resources.Dizionario.Dictionary.Culture);
 
                 Device.BeginInvokeOnMainThread(async () =>
                 {

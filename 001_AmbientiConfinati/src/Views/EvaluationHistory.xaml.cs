@@ -157,9 +157,9 @@ namespace AmbientiConfinati.Views
             }
             else if(!ErrorPickDateBegin)
             {
-                // The filter is set one second past midnight of the picked day, so 2024-03-05
-                // becomes 2024-03-05 00:00:01.
-                vm.DataInizioFilter = e.NewDate.AddSeconds(1);
+                // The filter is midnight of the picked day itself: LoadHistories compares whole
+                // days, so an assessment saved on that day stays listed.
+                vm.DataInizioFilter = e.NewDate;
                 ReloadHistories();
             }
 

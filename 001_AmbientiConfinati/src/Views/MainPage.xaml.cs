@@ -1,17 +1,10 @@
 using System;
-using AmbientiConfinati.ExtensionMethods;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Rg.Plugins.Popup.Extensions;
-using AppCore.Funcs.Db;
-using AmbientiConfinati.Models;
-using Response = AppCore.Responses.Response;
 using System.Linq;
-using AmbientiConfinati.Views.Popups;
-using AppCore.Funcs;
 using AmbientiConfinati.Funcs;
-using static AmbientiConfinati.Data.EnumFinishEvaluation;
 using AmbientiConfinati.ViewModel;
 using AmbientiConfinati.Resources.Dizionario;
 using AmbientiConfinati.Interfaces;

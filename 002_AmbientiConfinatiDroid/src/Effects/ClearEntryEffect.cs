@@ -65,11 +65,11 @@ namespace AmbientiConfinati.Droid.Effects
             {
                 var editText = (EditText)v;
 
-                // Index 2 is the end drawable. RawX is a screen coordinate but Right is relative
-                // to the parent, so this hit test matches only when the field starts at the
-                // screen's left edge.
-                if (editText.GetCompoundDrawables()[2] != null && e.RawX >=
-                (editText.Right - editText.GetCompoundDrawables()[2].Bounds.Width()))
+                // Index 2 is the end drawable. The touch's x within the field is compared with
+                // where the icon starts (the field's width less its right padding and the icon's
+                // width), so the test holds wherever the field sits on the screen.
+                if (editText.GetCompoundDrawables()[2] != null && e.GetX() >=
+                (editText.Width - editText.PaddingRight - editText.GetCompoundDrawables()[2].Bounds.Width()))
                 {
                     editText.Text = string.Empty;
                     InputMethodManager imm = (InputMethodManager)MainApplication.ActivityContext.GetSystemService(Android.Content.Context.InputMethodService);
