@@ -32,7 +32,7 @@ namespace AmbientiConfinati.Data
 
         /// <summary>
         /// Creates the missing tables and, when the stored VERSION_APP differs from this build's
-        /// version, stores the case studies again and then the version, so a later start of the
+        /// version, stores the case studies and then the version, so a later start of the
         /// same version adds nothing.
         /// </summary>
         public void InitDB()
@@ -46,9 +46,6 @@ namespace AmbientiConfinati.Data
             string version = typeof(App).Assembly.GetName().Version.ToString();
             if (GetSettingValue(versionKey) != version)
             {
-                // An update replaces the case studies of the previous version instead of adding a
-                // second set; case studies have no photos.
-                database.Table<ValutazioneM>().Delete(v => v.Precompilata == 1);
                 // EvalFuncs stores through App.Database, so InitDB is meant to run on that store.
                 foreach (var caseStudy in AppConstants.CaseStudies)
                 {
