@@ -33,6 +33,7 @@ namespace Host
         readonly TextWriter output;
         readonly List<Dialog> dialogs = new List<Dialog>();
         Page shown;
+        Application attached;
 
         /// <summary>
         /// A DisplayAlert or DisplayActionSheet on screen: its buttons and how each one answers.
@@ -151,6 +152,14 @@ namespace Host
         /// </summary>
         public bool Sync()
         {
+            // A modal page (the loading page of an upload) may come and go within one step: the
+            // renderer sees each change as it happens, so the page under it appears again.
+            if (Application.Current != null && Application.Current != attached)
+            {
+                attached = Application.Current;
+                attached.ModalPushed += (s, e) => HostPlatform.MainThread.Post(() => Sync());
+                attached.ModalPopped += (s, e) => HostPlatform.MainThread.Post(() => Sync());
+            }
             var main = Application.Current?.MainPage;
             if (main != null)
             {
@@ -187,11 +196,25 @@ namespace Host
         /// </summary>
         public void Settle()
         {
+            var end = DateTime.UtcNow.AddSeconds(30);
             do
             {
                 HostPlatform.MainThread.RunUntilIdle();
             }
-            while (!HostPlatform.IsClosed && Sync());
+            while (!HostPlatform.IsClosed && (Sync() || (Spinning(ShownPage) && DateTime.UtcNow < end)));
+        }
+
+        /// <summary>
+        /// A running activity indicator on screen, with no dialog open: the app is busy (a web
+        /// call is starting or running) and the user waits, as on the phone.
+        /// </summary>
+        bool Spinning(Element element)
+        {
+            if (dialogs.Count > 0 || element == null || (element is VisualElement visual && !visual.IsVisible))
+                return false;
+            if (element is ActivityIndicator busy && busy.IsRunning)
+                return true;
+            return element.LogicalChildren.Any(Spinning);
         }
 
         #endregion
