@@ -34,6 +34,11 @@ namespace AmbientiConfinati
 
         public static bool ShowInitialAlert { get; set; }
 
+        /// <summary>
+        /// Set by a language change until its reload has sent its sign-in message.
+        /// </summary>
+        private bool reloading;
+
         public App ()
         {
             // On Android the window shrinks when the soft keyboard opens instead of panning, so
@@ -45,12 +50,13 @@ namespace AmbientiConfinati
             ShowInitialAlert = true;
 
             // Rebuilds the UI from LoadingPage with the newly stored language; the initial alert
-            // is suppressed because this is a reload, not a fresh start.
+            // stays suppressed through the reload's sign-in message, as this is not a fresh start.
             MessagingCenter.Subscribe<Messages.LanguageChanged>(this, "", dx=> 
             {
                 if (dx.Changed)
                 {
                     ShowInitialAlert = false;
+                    reloading = true;
                     // Only the resource dictionary culture is switched here; the thread default
                     // culture keeps its startup value.
                     AmbientiConfinati.Resources.Dizionario.Dictionary.Culture = new CultureInfo(Database.GetSettingValue(AppConstants.DbSettingKeys[Convert.ToInt32(EnumDbSettings.LANG)]));
@@ -66,11 +72,13 @@ namespace AmbientiConfinati
             });
 
 
-            // Any sign-in change re-arms the initial alert and replaces the whole navigation
-            // stack, so back cannot return across the switch.
+            // Any sign-in change but the one ending a language reload re-arms the initial alert,
+            // and each replaces the whole navigation stack, so back cannot return across the switch.
             MessagingCenter.Subscribe<Messages.UserLogged>(this, "", dx =>
             {
-                ShowInitialAlert = true;
+                if (!reloading)
+                    ShowInitialAlert = true;
+                reloading = false;
                 if (dx.Logged)
                 {
                     NavigationPage navigationPage = new NavigationPage(new MainPage())

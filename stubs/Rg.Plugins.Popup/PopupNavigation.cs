@@ -44,7 +44,9 @@ namespace Rg.Plugins.Popup.Services
             {
                 stack.Remove(page);
                 page.SendDisappearing();
-                page.Parent = null;
+                // Work already queued on the main thread by the closing popup (a PushModalAsync on
+                // its Navigation) still reaches the app's stacks, as on a phone.
+                Device.BeginInvokeOnMainThread(() => page.Parent = null);
             }
             return Task.CompletedTask;
         }

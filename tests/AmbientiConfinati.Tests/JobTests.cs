@@ -36,6 +36,8 @@ namespace AmbientiConfinati.Tests
             var phone = new Phone();
             phone.On<Login>();
             phone.Start();
+            App.Database.UpdateSetting(new SettingM(AppConstants.DbSettingKeys[(int)EnumDbSettings.VERSION_APP], "0.9"));
+            phone.Start();
             phone.On<Login>();
             Assert.Equal(AppConstants.CaseStudies.Count, App.Database.GetValutazioniFilter("", 1).Count);
         }
@@ -55,6 +57,20 @@ namespace AmbientiConfinati.Tests
             Has("=== " + R.HistoryPreco + " ===", archive);
             Has("list listViewHistory: 3 rows", archive);
             Has(R.CaseStudy1, archive);
+        }
+
+        [Fact]
+        public void DemoModeWithholdsTheOutcomeOfACompletedOwnAssessment()
+        {
+            var phone = new Phone();
+            phone.Do("tap DemoButton");
+            phone.AcceptTerms();
+            phone.NewAssessment("Pit 5", "yny", "nnn", "nnnnnnnnnnn", "nnn");
+            var page = phone.Text;
+            Has(R.NotLoggedEval, page);
+            Assert.DoesNotContain("CSRI", page);
+            Assert.DoesNotContain("EsitoLegend.png", page);
+            Assert.Equal(Color.FromHex(AppConstants.Grey600), Phone.Label(R.EsitoTitle).TextColor);
         }
 
         [Fact]
@@ -221,7 +237,7 @@ namespace AmbientiConfinati.Tests
             second.LogIn(email);
             second.Do("tap \"" + R.ViewArchive + "\"");
             second.Do("tap Tb_Dwn");
-            second.Do("tap OkBtn");
+            Has("Tank & pit <B>", second.Do("tap OkBtn"));
             Assert.Contains("[toast] " + R.EvalSynced, Setup.Printed);
             var got = App.Database.GetValutazioneByGuid(sent.Guid);
             Assert.Equal(EvalFuncs.GetAnswFromEval(sent), EvalFuncs.GetAnswFromEval(got));
@@ -230,10 +246,6 @@ namespace AmbientiConfinati.Tests
             Assert.Equal(new[] { 0, 1 }, gotPhotos.Select(p => p.NumQuest).OrderBy(n => n));
             Assert.Equal(photos, gotPhotos.Select(p => File.ReadAllBytes(Path.Combine(second.Data, p.Name))));
 
-            // The download's loading page is pushed after its popup has closed, so it never covers
-            // the archive, which lists the new assessment when opened anew.
-            second.Do("back");
-            second.Do("tap \"" + R.ViewArchive + "\"");
             Has("CSRI " + sent.Csri.ToString("0.00"), second.Do("tap \"Tank & pit <B>\""));
             Has(R.QuestionNum + " 1", second.Do("tap GalleryIco"));
             Has(R.QuestionNum + " 2", second.Do("swipe 3 left"));
@@ -283,9 +295,8 @@ namespace AmbientiConfinati.Tests
             string It(string key) => R.ResourceManager.GetString(key, italian);
             phone.Do("tap SettingsIcon");
             phone.Do("tap \"" + R.Config + "\"");
-            phone.Do("pick LanguagePicker 1");
-            phone.AcceptTerms();
-            var home = phone.Text;
+            var home = phone.Do("pick LanguagePicker 1");
+            Assert.DoesNotContain("DiscAccept", home);
             Has(It("NewEvaluation"), home);
             Assert.NotEqual(It("NewEvaluation"), R.ResourceManager.GetString("NewEvaluation", new CultureInfo("en-US")));
 

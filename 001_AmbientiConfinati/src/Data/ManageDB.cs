@@ -46,7 +46,9 @@ namespace AmbientiConfinati.Data
             string version = typeof(App).Assembly.GetName().Version.ToString();
             if (GetSettingValue(versionKey) != version)
             {
-                // EvalFuncs stores through App.Database, so InitDB is meant to run on that store.
+                // A new version replaces the stored case studies. EvalFuncs stores through
+                // App.Database, so InitDB is meant to run on that store.
+                GetValutazioniFilter("", 1).ForEach(DeleteValutazione);
                 foreach (var caseStudy in AppConstants.CaseStudies)
                 {
                     EvalFuncs.AddPrecompiledEval(Dictionary.ResourceManager.GetString(caseStudy.Title, Dictionary.Culture),

@@ -237,7 +237,8 @@ namespace AmbientiConfinati.ViewModel
                 eval.NomeLav = NameTxt.Trim();
                 eval.CognomeLav = SurnameTxt.Trim();
                 eval.Ruolo = RuoloTxt.Trim();
-                eval.YExp = Convert.ToInt32(Math.Round(Convert.ToDouble(YExpTxt)));
+                if (!string.IsNullOrEmpty(YExpTxt))
+                    eval.YExp = Convert.ToInt32(Math.Round(Convert.ToDouble(YExpTxt)));
                 if (saveDate)
                     eval.DataSalvataggio = DateTime.UtcNow;
                 App.Database.InsertValutazione(eval);

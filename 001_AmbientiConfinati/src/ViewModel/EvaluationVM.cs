@@ -291,8 +291,10 @@ namespace AmbientiConfinati.ViewModel
                 catWarn[i] = EvalFuncs.CheckDanger(i, Eval);
             }
             completed = catDone.All(d => d);
+            // An own assessment's outcome is withheld until an account is logged in, as GetCSRI_Eval does.
+            bool shown = completed && (Eval.Precompilata != 0 || LoginFuncs.IsLoggedAccount());
 
-            if (completed)
+            if (shown)
             {
                 string color = EvalFuncs.GetCSRI_Color(Eval.Csri);
                 EsitoColor = Color.FromHex(color);
@@ -306,9 +308,9 @@ namespace AmbientiConfinati.ViewModel
                 EsitoColor = Color.FromHex(AppConstants.Grey600);
                 EsitoShortColor = Color.White;
                 EsitoShortTxt = "-";
-                EsitoTxt = Dictionary.EsitoIncomplete;
+                EsitoTxt = completed ? EvalFuncs.GetCSRI_Eval(Eval) : Dictionary.EsitoIncomplete;
             }
-            EsitoLegendVis = completed;
+            EsitoLegendVis = shown;
             SaveImgVis = completed && Eval.Precompilata == 0;
 
             foreach (var name in BoundNames)
