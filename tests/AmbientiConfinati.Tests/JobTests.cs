@@ -70,6 +70,7 @@ namespace AmbientiConfinati.Tests
             Has(R.NotLoggedEval, page);
             Assert.DoesNotContain("CSRI", page);
             Assert.DoesNotContain("EsitoLegend.png", page);
+            Assert.DoesNotContain("LegendIco", page);
             Assert.Equal(Color.FromHex(AppConstants.Grey600), Phone.Label(R.EsitoTitle).TextColor);
         }
 

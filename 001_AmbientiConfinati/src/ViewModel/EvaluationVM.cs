@@ -220,7 +220,8 @@ namespace AmbientiConfinati.ViewModel
         /// <summary>
         /// Run by the page at each appearance, so it follows the answers given on Question: reloads
         /// the assessment, computes its index (stored unless it is a case study) and refreshes the
-        /// page. True when every category is answered.
+        /// page. True when its outcome is shown: every category answered and, for an own assessment,
+        /// an account logged in.
         /// </summary>
         public Task<bool> CheckCompletation()
         {
@@ -232,7 +233,7 @@ namespace AmbientiConfinati.ViewModel
             }
 
             Refresh();
-            return Task.FromResult(completed);
+            return Task.FromResult(EsitoLegendVis);
         }
 
         /// <summary>
