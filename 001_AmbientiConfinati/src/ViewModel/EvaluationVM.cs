@@ -36,7 +36,10 @@ namespace AmbientiConfinati.ViewModel
         private readonly string[] catSol = new string[4];
         private readonly string[] catWarn = new string[4];
 
-        private bool completed;
+        /// <summary>
+        /// Every category answered and, for an own assessment, an account logged in; set by Refresh.
+        /// </summary>
+        private bool shown;
 
         /// <summary>
         /// The bound properties that are not commands, all notified by Refresh; in a category's
@@ -233,7 +236,7 @@ namespace AmbientiConfinati.ViewModel
             }
 
             Refresh();
-            return Task.FromResult(EsitoLegendVis);
+            return Task.FromResult(shown);
         }
 
         /// <summary>
@@ -291,9 +294,9 @@ namespace AmbientiConfinati.ViewModel
                 catSol[i] = EvalFuncs.GetWarnings(i, Eval);
                 catWarn[i] = EvalFuncs.CheckDanger(i, Eval);
             }
-            completed = catDone.All(d => d);
+            bool completed = catDone.All(d => d);
             // An own assessment's outcome is withheld until an account is logged in, as GetCSRI_Eval does.
-            bool shown = completed && (Eval.Precompilata != 0 || LoginFuncs.IsLoggedAccount());
+            shown = completed && (Eval.Precompilata != 0 || LoginFuncs.IsLoggedAccount());
 
             if (shown)
             {
