@@ -171,6 +171,8 @@ namespace AmbientiConfinati.Tests
             var phone = Phone.LoggedIn(out _);
             phone.NewAssessment("Sewer Manhole 7", "nnn", "nnn", "nnnnnnnnnnn", "nnn");
             Has("=== " + R.ConfirmDetails + " ===", phone.Do("tap save.png"));
+            phone.Do("tap Tb_AddIco.png");
+            phone.Do("type YExpEntry "); // years of experience emptied
             var home = phone.Do("tap ConfirmEvalBut");
             Has(R.UploadEval, home);
             Assert.Contains("[toast] " + R.EvalSaved, Setup.Printed);

@@ -6,6 +6,10 @@ namespace AmbientiConfinati.Funcs
 {
     public class File_utils
     {
+        // One generator for every call: a new one per call may be seeded from the same clock tick
+        // and repeat the previous code.
+        private static readonly Random r = new Random();
+
         public static String MagicNumber(int size)
         {
             //uso solo le maiuscole più le cifre
@@ -13,14 +17,13 @@ namespace AmbientiConfinati.Funcs
             //65-90 A-Z
             //48-57 0-9
             StringBuilder sb = new StringBuilder();
-            Random r = new Random();
             int i;
             int n = 0;
             while (n < size)
             {
-                // Floor of 42 times [0,1) plus 48 yields codes 48 to 89; codes 58 to 64 sit
+                // Floor of 43 times [0,1) plus 48 yields codes 48 to 90; codes 58 to 64 sit
                 // between digits and letters and are rejected, so the loop retries.
-                i = Convert.ToInt32(Math.Floor((42) * r.NextDouble() + 48));
+                i = Convert.ToInt32(Math.Floor((43) * r.NextDouble() + 48));
                 if (((i >= 48) && (i <= 57)) || ((i >= 65) && (i <= 90)))
                 {
                     char c = Convert.ToChar(i);

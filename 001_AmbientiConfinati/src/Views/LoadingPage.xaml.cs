@@ -43,9 +43,8 @@ namespace AmbientiConfinati.Views
                 string answ = await vm.UploadEvals(evals);
                 string infotype = "success";
 
-                // The reply must be at least two characters: the first is the result code ("1"
-                // means success) and the second a separator, so "1|Done" shows "Done". A shorter
-                // reply throws here inside the task and the page never closes.
+                // UploadEvals always answers a result code ("1" means success), a space and a
+                // message key, so "1 EvalSent" shows the EvalSent text.
                 string resultType = answ.ToString().Substring(0, 1);
                 answ = answ.ToString().Substring(2);
 

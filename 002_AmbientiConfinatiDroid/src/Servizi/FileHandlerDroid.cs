@@ -65,7 +65,9 @@ namespace AmbientiConfinati.Droid.Servizi
             Java.IO.File _file = new Java.IO.File(path);
 
             _file.SetReadable(true);
-            Android.Net.Uri uri = Android.Net.Uri.FromFile(_file);
+            // A file:// URI handed to another app throws FileUriExposedException from Android 7, so
+            // the file goes out as a content URI of the manifest's FileProvider.
+            Android.Net.Uri uri = AndroidX.Core.Content.FileProvider.GetUriForFile(MainApplication.ActivityContext, MainApplication.ActivityContext.PackageName + ".fileprovider", _file);
             Intent intent = new Intent(Intent.ActionView);
             intent.SetDataAndType(uri, mimeType);
             // NewTask is required because the activity is started from a context outside the
