@@ -16,7 +16,7 @@ using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 namespace AmbientiConfinati.ViewModel
 {
     /// <summary>
-    /// The page of one assessment, built in code by Evaluation.2.xaml.cs: the outcome and the four
+    /// The page of one assessment, built in code by Evaluation.Layout.cs: the outcome and the four
     /// categories. Every property name is a binding path of that page; a category's paths carry the
     /// suffix "" for category 0 and "1", "2", "3" for the others.
     /// </summary>
@@ -118,7 +118,7 @@ namespace AmbientiConfinati.ViewModel
         public bool WarnVis => catWarn[0] != "";
         public ImageSource CatWarnings => warnImg;
         public string CatWarningsLbl => Dictionary.CatWarningsTxt;
-        public ICommand OpenWarnigs { get; set; }
+        public ICommand OpenWarnings { get; set; }
         #endregion
 
         #region Category B
@@ -134,7 +134,7 @@ namespace AmbientiConfinati.ViewModel
         public bool Warn1Vis => catWarn[1] != "";
         public ImageSource CatWarnings1 => warnImg;
         public string CatWarningsLbl1 => Dictionary.CatWarningsTxt;
-        public ICommand OpenWarnigs1 { get; set; }
+        public ICommand OpenWarnings1 { get; set; }
         #endregion
 
         #region Category C
@@ -150,7 +150,7 @@ namespace AmbientiConfinati.ViewModel
         public bool Warn2Vis => catWarn[2] != "";
         public ImageSource CatWarnings2 => warnImg;
         public string CatWarningsLbl2 => Dictionary.CatWarningsTxt;
-        public ICommand OpenWarnigs2 { get; set; }
+        public ICommand OpenWarnings2 { get; set; }
         #endregion
 
         #region Category D
@@ -166,7 +166,7 @@ namespace AmbientiConfinati.ViewModel
         public bool Warn3Vis => catWarn[3] != "";
         public ImageSource CatWarnings3 => warnImg;
         public string CatWarningsLbl3 => Dictionary.CatWarningsTxt;
-        public ICommand OpenWarnigs3 { get; set; }
+        public ICommand OpenWarnings3 { get; set; }
         #endregion
 
         #region Costructors
@@ -210,10 +210,10 @@ namespace AmbientiConfinati.ViewModel
             OpenSolutions1 = new Command(async () => await OpenSolutionsFunc(1));
             OpenSolutions2 = new Command(async () => await OpenSolutionsFunc(2));
             OpenSolutions3 = new Command(async () => await OpenSolutionsFunc(3));
-            OpenWarnigs = new Command(async () => await OpenWarningsFunc(0));
-            OpenWarnigs1 = new Command(async () => await OpenWarningsFunc(1));
-            OpenWarnigs2 = new Command(async () => await OpenWarningsFunc(2));
-            OpenWarnigs3 = new Command(async () => await OpenWarningsFunc(3));
+            OpenWarnings = new Command(async () => await OpenWarningsFunc(0));
+            OpenWarnings1 = new Command(async () => await OpenWarningsFunc(1));
+            OpenWarnings2 = new Command(async () => await OpenWarningsFunc(2));
+            OpenWarnings3 = new Command(async () => await OpenWarningsFunc(3));
 
             Refresh();
         }

@@ -237,7 +237,7 @@ namespace AmbientiConfinati.Views {
             // Solutions and warnings rows are hidden independently of the category frame itself.
             solutionsStack.SetBinding(VisualElement.IsVisibleProperty, "Sol" + index + "Vis");
 
-            var warningsStack = CreateCategoryRow("CatWarnings" + index, "CatWarningsLbl" + index, "OpenWarnigs" + index);
+            var warningsStack = CreateCategoryRow("CatWarnings" + index, "CatWarningsLbl" + index, "OpenWarnings" + index);
             warningsStack.SetBinding(VisualElement.IsVisibleProperty, "Warn" + index + "Vis");
 
             var detailsStack = new StackLayout {
