@@ -34,7 +34,7 @@ namespace AmbientiConfinati.ViewModel
         public string DiscAcceptTxt { get; set; }
         public string BodyBgColor { get; set; }
         public string BodyText { get; set; }
-        public string BoxyTextColor { get; set; }
+        public string BodyTextColor { get; set; }
         public string FooterBgColor { get; set; }
 
         #endregion
@@ -175,7 +175,7 @@ namespace AmbientiConfinati.ViewModel
 
         /// <summary>
         /// Sets the default texts and the white header with black text that every mode starts from;
-        /// BodyBgColor and BoxyTextColor copy the header values, so set those first.
+        /// BodyBgColor and BodyTextColor copy the header values, so set those first.
         /// </summary>
         void CommonInitialAlert()
         {
@@ -185,7 +185,7 @@ namespace AmbientiConfinati.ViewModel
             HeaderTextColor = "#000000";
             BodyBgColor = HeaderBgColor;
             BodyText = Dictionary.InitialAlert;
-            BoxyTextColor = HeaderTextColor;
+            BodyTextColor = HeaderTextColor;
         }
         /// <summary>
         /// Evaluation popups use a grey body instead of the white one from the common initial
@@ -197,7 +197,7 @@ namespace AmbientiConfinati.ViewModel
             HeaderBgColor = "#ffffff";
             HeaderTextColor = "#000000";
             BodyBgColor = "#F5F5F5";
-            BoxyTextColor = "#000000";  
+            BodyTextColor = "#000000";  
         }
         /// <summary>
         /// Each mode is checked separately and falls through, so mode decides the action rather
