@@ -87,7 +87,7 @@ namespace AmbientiConfinati.ViewModel {
             CreditsTitle = Dictionary.CreditsTitle;
             DevelopedBy = Dictionary.DevelopedBy;
             DevelopedBy1 = Dictionary.DevelopedBy1;
-            DevelopedByName = AppConstants.DevelipedByName;
+            DevelopedByName = AppConstants.DevelopedByName;
             #endregion
 
             LanguageItems = new List<string>();
