@@ -51,9 +51,9 @@ namespace AmbientiConfinati
 
             // Rebuilds the UI from LoadingPage with the newly stored language; the initial alert
             // stays suppressed through the reload's sign-in message, as this is not a fresh start.
-            MessagingCenter.Subscribe<Messages.LanguageChanged>(this, "", dx=> 
+            MessagingCenter.Subscribe<Messages.LanguageChanged>(this, "", message =>
             {
-                if (dx.Changed)
+                if (message.Changed)
                 {
                     ShowInitialAlert = false;
                     reloading = true;
@@ -74,12 +74,12 @@ namespace AmbientiConfinati
 
             // Any sign-in change but the one ending a language reload re-arms the initial alert,
             // and each replaces the whole navigation stack, so back cannot return across the switch.
-            MessagingCenter.Subscribe<Messages.UserLogged>(this, "", dx =>
+            MessagingCenter.Subscribe<Messages.UserLogged>(this, "", message =>
             {
                 if (!reloading)
                     ShowInitialAlert = true;
                 reloading = false;
-                if (dx.Logged)
+                if (message.Logged)
                 {
                     NavigationPage navigationPage = new NavigationPage(new MainPage())
                     {
@@ -100,9 +100,8 @@ namespace AmbientiConfinati
                 }
             });
             
-            // Runs synchronously despite its name, so the store and culture are ready before
-            // LoadingPage is built.
-            InitAppAsync();
+            // Opens the store and sets the culture before LoadingPage is built.
+            InitApp();
 
             NavigationPage navigationPage1 = new NavigationPage(new LoadingPage())
             {
@@ -113,7 +112,7 @@ namespace AmbientiConfinati
             MainPage = navigationPage1;
         }
 
-        private void InitAppAsync()
+        private void InitApp()
         {
             Database.InitDB();
 

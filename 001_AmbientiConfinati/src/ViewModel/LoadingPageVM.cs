@@ -192,17 +192,17 @@ namespace AmbientiConfinati.ViewModel
             String result = "0 EvalNotDwn";
             // Downloaded photos are written to local storage, so nothing is requested unless the
             // storage permission is granted.
-            PermissionStatus catFiStatus = await DeviceFuncs.GetPermission(Permission.Storage);
-            if (CanCallAPI() && catFiStatus == PermissionStatus.Granted)
+            PermissionStatus storageStatus = await DeviceFuncs.GetPermission(Permission.Storage);
+            if (CanCallAPI() && storageStatus == PermissionStatus.Granted)
             {
-                String responseToSendNewEvals = await Web_utils.API_Request(XmlFuncs.Xml_dwn_evals(Username, Codice, AppConstants.DwnAct, Keydevice, CrossDeviceInfo.Current.Id, dataInizio));
+                String responseToDwnEvals = await Web_utils.API_Request(XmlFuncs.Xml_dwn_evals(Username, Codice, AppConstants.DwnAct, Keydevice, CrossDeviceInfo.Current.Id, dataInizio));
 
-                if (!String.IsNullOrEmpty(responseToSendNewEvals) && responseToSendNewEvals[0] != '0')
+                if (!String.IsNullOrEmpty(responseToDwnEvals) && responseToDwnEvals[0] != '0')
                 {
                     try
                     {
                         XmlDocument xmlDoc = new XmlDocument();
-                        xmlDoc.LoadXml(responseToSendNewEvals);
+                        xmlDoc.LoadXml(responseToDwnEvals);
 
                         XmlNode err = xmlDoc.SelectSingleNode("/seanswer/errvalue");
 

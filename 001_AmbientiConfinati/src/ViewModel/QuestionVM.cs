@@ -20,7 +20,7 @@ namespace AmbientiConfinati.ViewModel {
     public class QuestionVM : AbstractViewModel
     {
         public int currentCat;
-        int maxQuestionIndex;
+        int questionCount;
         public int currentQuestion;
         public string currentGuid;
         public string currentTitle;
@@ -101,7 +101,7 @@ namespace AmbientiConfinati.ViewModel {
             currentQuestion = -1;
             currentGuid = Eval.Guid;
             currentTitle = Eval.Titolo;
-            maxQuestionIndex = AppConstants.QuestionsOrder[currentCat].Count;
+            questionCount = AppConstants.QuestionsOrder[currentCat].Count;
 
             ShowNextQuestion(false);
           
@@ -126,7 +126,7 @@ namespace AmbientiConfinati.ViewModel {
         /// </summary>
         public void ShowNextQuestion(bool autoesc = false)
         {
-            if (currentQuestion < maxQuestionIndex - 1)
+            if (currentQuestion < questionCount - 1)
             {
                 currentQuestion++;
 
@@ -190,7 +190,7 @@ namespace AmbientiConfinati.ViewModel {
             
             // Example: the third of 12 questions shows as "3 / 12 : text". The resource key comes
             // from QuestionsOrder.
-            QuestTxt = (currentQuestion + 1) + " / " + maxQuestionIndex + " : " + Dictionary.ResourceManager.GetString(AppConstants.QuestionsOrder[currentCat][currentQuestion], Dictionary.Culture);
+            QuestTxt = (currentQuestion + 1) + " / " + questionCount + " : " + Dictionary.ResourceManager.GetString(AppConstants.QuestionsOrder[currentCat][currentQuestion], Dictionary.Culture);
             OnPropertyChanged(nameof(QuestTxt));
 
             var assembly = typeof(App).GetTypeInfo().Assembly;
