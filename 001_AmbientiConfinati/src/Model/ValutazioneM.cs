@@ -113,13 +113,13 @@ namespace AmbientiConfinati.Model
                 // The case-study icon takes precedence over the sync state, so a precompiled row
                 // never shows a sync icon.
                 if (Precompilata == 1)
-                    return (ImageSource)"Tb_StudyCase.png";
+                    return "Tb_StudyCase.png";
                 else
                 {
                     if (Synced == 1)
-                        return (ImageSource)"Tb_SyncedIco.png";
+                        return "Tb_SyncedIco.png";
                     else
-                        return (ImageSource)"Tb_NotSyncedIco.png";
+                        return "Tb_NotSyncedIco.png";
                 }
             }
         }

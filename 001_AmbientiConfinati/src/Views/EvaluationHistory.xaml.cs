@@ -103,7 +103,7 @@ namespace AmbientiConfinati.Views
             if (e.SelectedItem != null)
             {
                 var eval = (e.SelectedItem as ValutazioneM);
-                ((ListView)listViewHistory).SelectedItem = null;
+                listViewHistory.SelectedItem = null;
                 // The chosen evaluation id is stored as the current-eval setting before the
                 // Evaluation page is pushed.
                 App.Database.UpdateSetting(new SettingM(

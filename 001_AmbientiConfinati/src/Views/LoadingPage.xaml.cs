@@ -45,8 +45,8 @@ namespace AmbientiConfinati.Views
 
                 // UploadEvals always answers a result code ("1" means success), a space and a
                 // message key, so "1 EvalSent" shows the EvalSent text.
-                string resultType = answ.ToString().Substring(0, 1);
-                answ = answ.ToString().Substring(2);
+                string resultType = answ.Substring(0, 1);
+                answ = answ.Substring(2);
 
                 if (resultType != "1")
                 {
@@ -73,8 +73,8 @@ namespace AmbientiConfinati.Views
                 string answ = await vm.DwnEvals(dataInizio);
                 string infotype = "success";
 
-                string resultType = answ.ToString().Substring(0, 1);
-                answ = answ.ToString().Substring(2);
+                string resultType = answ.Substring(0, 1);
+                answ = answ.Substring(2);
 
                 if (resultType != "1")
                 {

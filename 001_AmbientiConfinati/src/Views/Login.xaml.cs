@@ -7,30 +7,13 @@ using AmbientiConfinati.Messages;
 using AmbientiConfinati.Model;
 using AmbientiConfinati.Resources.Dizionario;
 using AmbientiConfinati.ViewModel;
+using Plugin.Permissions;
+using Plugin.Permissions.Abstractions;
 using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
 using ZXing.Mobile;
 using ZXing.Net.Mobile.Forms;
-using AppConstants = AmbientiConfinati.Data.AppConstants;
-
-using Color = Xamarin.Forms.Color;
-using DeviceFuncs = AmbientiConfinati.Funcs.DeviceFuncs;
-using Entry = Xamarin.Forms.Entry;
-using TextChangedEventArgs = Xamarin.Forms.TextChangedEventArgs;
-using ToggledEventArgs = Xamarin.Forms.ToggledEventArgs;
-using ToolbarItem = Xamarin.Forms.ToolbarItem;
-using Keyboard = Xamarin.Forms.Keyboard;
-using KeyboardFlags = Xamarin.Forms.KeyboardFlags;
-using MessagingCenter = Xamarin.Forms.MessagingCenter;
-using Device = Xamarin.Forms.Device;
-
-using CrossPermissions = Plugin.Permissions.CrossPermissions;
-using Permission = Plugin.Permissions.Abstractions.Permission;
-using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
-using ContentPage = Xamarin.Forms.ContentPage;
-
-using View = Xamarin.Forms.View;
 using BarcodeFormat = ZXing.BarcodeFormat;
-using Switch = Xamarin.Forms.Switch;
 
 
 namespace AmbientiConfinati.Views
